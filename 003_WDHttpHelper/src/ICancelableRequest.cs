@@ -1,0 +1,7 @@
+namespace WDHttpHelper
+{
+    public interface ICancelableRequest
+    {
+        void CancelRequest();
+    }
+}

@@ -1,0 +1,10 @@
+namespace WDNetAnalyzer.DeviceTests
+{
+	/// <summary>
+	/// Action taken for a test.
+	/// </summary>
+	public interface IResolver
+	{
+		void Resolve();
+	}
+}

@@ -1,0 +1,7 @@
+namespace WDNetAnalyzer.DeviceTests.Results
+{
+    public class SystemInformation
+    {
+        public bool Passed { get; set; }
+    }
+}
