@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 
 namespace Network
 {
@@ -11,6 +14,12 @@ namespace Network
     {
         string GetHostName();
         IPHostEntry GetHostEntry(string hostNameOrAddress);
+
+        /// <summary>
+        /// The host's own IPv4 addresses as text, without loopback, so that they compare with the
+        /// IPs of discovered devices.
+        /// </summary>
+        List<string> GetHostIPAddresses();
     }
 
     public class Dns : IDns
@@ -23,6 +32,16 @@ namespace Network
         public IPHostEntry GetHostEntry(string hostNameOrAddress)
         {
             return System.Net.Dns.GetHostEntry(hostNameOrAddress);
+        }
+
+        public List<string> GetHostIPAddresses()
+        {
+            // Loopback is left out: a device answering on this machine is reached there, but it
+            // is not the host itself.
+            return System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName())
+                .Where(address => address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
+                .Select(address => address.ToString())
+                .ToList();
         }
     }
 }
