@@ -821,6 +821,15 @@ namespace MiveTro
             }
             catch (Exception ex)
             {
+                // The error reply's body carries the device_registration error message.
+                string errorBody;
+                HttpStatusCode errorStatus;
+                _httpHelper.GetWebExceptionResponse(ex, out errorBody, out errorStatus);
+                if (errorBody.Contains("<device_registration"))
+                {
+                    doc = new XmlDocument();
+                    doc.LoadXml(errorBody);
+                }
                 if (doc != null)
                 {
                     XmlNode errorMessageNode = doc.SelectSingleNode("device_registration/error_message");
@@ -2726,9 +2735,9 @@ namespace MiveTro
             StringBuilder builder = new StringBuilder();
             builder.Append("--");
             builder.Append(boundary);
-            builder.AppendLine();
-            // AppendLine uses Environment.NewLine, which is CRLF on the .NET Framework on Windows,
-            // as multipart requires. For example, the result reads "--b\r\nContent-Disposition:
+            builder.Append("\r\n");
+            // Lines end in CRLF, as multipart requires, whatever Environment.NewLine is (LF under
+            // mono on Linux). For example, the result reads "--b\r\nContent-Disposition:
             // …\r\nContent-Type: application/octet-stream\r\n\r\n". The blank line separates the
             // part headers from the body.
             for (int i = 0; i < headers.AllKeys.Length; i++)
@@ -2736,9 +2745,9 @@ namespace MiveTro
                 string key = headers.AllKeys[i];
                 builder.Append(key);
                 builder.Append(": ");
-                builder.AppendLine(headers[key]);
+                builder.Append(headers[key]).Append("\r\n");
             }
-            builder.AppendLine();
+            builder.Append("\r\n");
 
             return Encoding.UTF8.GetBytes(builder.ToString());
         }
