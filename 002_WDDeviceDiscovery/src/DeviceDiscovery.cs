@@ -135,6 +135,22 @@ namespace WDDeviceDiscovery
             }
         }
 
+        /// <summary>
+        /// Returns a copy of the device list, in the order found, taken under the lock. Adding to
+        /// or removing from it does not change the internal list, but the Device objects inside
+        /// are shared.
+        /// </summary>
+        public List<WDUPnP.Device> AllDevices
+        {
+            get
+            {
+                lock (_AvailableDevices)
+                {
+                    return new List<WDUPnP.Device>(_AvailableDevices);
+                }
+            }
+        }
+
         public TelroRel.Logger Logger { get; set; }
 
         public WDUPnP.Device CurrentDevice
@@ -218,6 +234,15 @@ namespace WDDeviceDiscovery
                 _CurrentDevice = AvailableDevices[0];
                 _CurrentDevice.IsSelected = true;
             }
+        }
+
+        /// <summary>
+        /// Joins handler to the Changed event, which is raised whenever the device list or the
+        /// selection may have changed. The subscriber is the object that asks; it is not kept.
+        /// </summary>
+        public void SubscribeToDiscoveryEvents(object subscriber, OnNewResults handler)
+        {
+            Changed += handler;
         }
 
         protected virtual void OnChanged(EventArgs e)

@@ -74,9 +74,9 @@ namespace WDDeviceDiscovery
         {
             if (string.IsNullOrEmpty(_EngineVersion))
             {
-                // Loads PingRest.dll from a path relative to the current directory. The result is
+                // Loads PingRest.dll from the folder of this assembly. The result is
                 // cached, so this runs at most once while the version is non-empty.
-                var assembly = System.Reflection.Assembly.LoadFrom("PingRest.dll");
+                var assembly = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "PingRest.dll"));
                 string version = assembly.GetName().Version.ToString();
                 _EngineVersion = "PingRest " + version;
             }

@@ -63,9 +63,9 @@ namespace WDDeviceDiscovery
         {
             if (string.IsNullOrEmpty(_EngineVersion))
             {
-                // Loads WDUPnP.dll from a path relative to the current directory. The result is
+                // Loads WDUPnP.dll from the folder of this assembly. The result is
                 // cached once a version has been read.
-                var assembly = System.Reflection.Assembly.LoadFrom("WDUPnP.dll");
+                var assembly = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "WDUPnP.dll"));
                 string version = assembly.GetName().Version.ToString();
                 _EngineVersion = "WDUPnP " + version;
             }

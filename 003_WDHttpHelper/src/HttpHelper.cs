@@ -221,7 +221,7 @@ namespace WDHttpHelper
             request.MaximumAutomaticRedirections = 10;
             request.AllowAutoRedirect = true;
             request.Method = m;
-            if (request.Method == REST_METHOD_POST)
+            if (request.Method == REST_METHOD_POST || request.Method == REST_METHOD_PUT)
             {                
                 request.ContentLength = 0;
             }

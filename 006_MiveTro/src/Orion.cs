@@ -98,7 +98,7 @@ namespace MiveTro
         /// <returns>An instance of the Orion for the device specified by the passed in ip address.</returns>
         public static Orion CreateInstanceById(string id, string ipAddress)
         {
-            return CreateInstanceById(id, new Uri(ipAddress), null, null);
+            return CreateInstanceById(id, new UriBuilder("http", ipAddress, 80, API_VERSION).Uri, null, null);
         }
 
         /// <summary> Creates an instance of "Orion" based on the passed in id.

@@ -50,7 +50,7 @@ namespace WDNetAnalyzer.DeviceTests
       DateTime scanFileTimeout = DateTime.Now + TimeSpan.FromSeconds(TestInformation.ScanFileTimeout);
       while (DateTime.Now < scanFileTimeout)
       {
-        IEnumerable<string> logFiles = Directory.EnumerateFiles(logFilePath, "scan_*.xml", SearchOption.TopDirectoryOnly);
+        IEnumerable<string> logFiles = Directory.EnumerateFiles(logFilePath, "Scan_*.xml", SearchOption.TopDirectoryOnly);
         if (logFiles.Any())
         {
           return logFiles;

@@ -22,7 +22,7 @@ namespace MiveTro.Serializable
         [DataMember(Name = "generateTime", Order = 1)]
         public long GeneratedTime { get; set; }
 
-        [DataMember(Name = "lastDBUpdateTime", Order = 2, IsRequired = false)]
+        [DataMember(Name = "lastDBUpdateTime", Order = 2)]
         public long? LastDbUpdateTime { get; set; }
 
         [DataMember(Name = "lastPurgeTime", Order = 3)]
