@@ -240,7 +240,7 @@ namespace WDHttpHelper
         {
             try
             {
-                if (e.Error != null)
+                if (e.Error != null && !e.Cancelled)
                 {
                     if (e.Error as WebException != null)
                     {

@@ -28,19 +28,19 @@ namespace TelroRel
 
         protected abstract void DoLog(string msg, Exception exception = null);
 
-        public virtual void Log(string location, string message, Exception exception = null)
+        public virtual void Log(string message, string location, Exception exception = null)
         {
             string msg = FormatDetails(Severity.INFORMATION, location, message, exception);
             DoLog(msg);
         }
 
-        public virtual void LogWarning(string location, string message, Exception exception = null)
+        public virtual void LogWarning(string message, string location, Exception exception = null)
         {
             string msg = FormatDetails(Severity.WARNING, location, message, exception);
             DoLog(msg);
         }
 
-        public virtual void LogError(string location, string message, Exception exception = null)
+        public virtual void LogError(string message, string location, Exception exception = null)
         {
             string msg = FormatDetails(Severity.ERROR, location, message, exception);
             DoLog(msg);

@@ -112,7 +112,7 @@ namespace TelroRel
             }
 
             // Defaults chain: AppName falls back to CompanyName, and LogFileName falls back to the
-            // product name plus ".log".
+            // product name plus the sink's extension (".txt", ".xml", else ".log").
             CompanyName = Settings["CompanyName"];
             if (string.IsNullOrEmpty(CompanyName))
             {
@@ -128,7 +128,7 @@ namespace TelroRel
             LogFileName = Settings["LogFileName"];
             if (string.IsNullOrEmpty(LogFileName))
             {
-                LogFileName = ProductName + ".log";
+                LogFileName = ProductName + (LogType == LogType.XML ? ".xml" : LogType == LogType.TXT ? ".txt" : ".log");
             }
 
             // Check for a valid log file path. If not found, set the default
