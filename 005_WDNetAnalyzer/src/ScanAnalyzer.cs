@@ -17,8 +17,9 @@ namespace WDNetAnalyzer
         {
             ScanResults = Scan.Results.FromXmlFile(xmlFilename);
             // A new summary must exist before the evaluators are built, because each constructor
-            // stores its collections into it.
-            ScanResults.SummaryScanData = new Scan.SummaryScanData();
+            // stores its collections into it. No evaluator finds the DALMEVIA devices, so that
+            // list is kept from the scan.
+            ScanResults.SummaryScanData = new Scan.SummaryScanData { WdDevicesFound = ScanResults.SummaryScanData.WdDevicesFound };
             IEvaluator[] evaluators = new IEvaluator[] {
                 new UpnpDevicesEvaluator(ScanResults),
                 new NasDevicesEvaluator(ScanResults),

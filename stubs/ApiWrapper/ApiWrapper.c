@@ -6,7 +6,8 @@
  * It does the engine's work in its plainest form: Start sends, on a thread of its own, one SSDP
  * M-SEARCH for each URN given at Initialize to the address in the environment variable
  * SSDP_ADDRESS ("host:port", default 239.255.255.250:1900). It reports each responder through
- * onDeviceAdded and then calls onScanDone. Text crosses the way mono marshals it: string[] and
+ * onDeviceAdded (protocol "UPnP", or what a reply's X-PROTOCOL header names, which the tests
+ * use) and then calls onScanDone. Text crosses the way mono marshals it: string[] and
  * string arrive as UTF-16 pointers, the callback's BSTRs are UTF-16 chars after a uint32 byte
  * count, and the out version is malloc'd UTF-16, which mono frees. Texts are ASCII here (URNs,
  * model numbers, SSDP headers).

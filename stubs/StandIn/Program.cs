@@ -17,14 +17,16 @@ namespace StandIn
 
         public static void Main()
         {
-            string ipAddress = Setting("DeviceIpAddress", "127.0.0.1");
+            string[] ipAddresses = Setting("DeviceIpAddress", "127.0.0.1").Split(',');
             string ssdpAddress = Setting("SsdpAddress", "127.0.0.1:1900");
             string shareRoot = Setting("ShareRoot", Path.Combine(Path.GetTempPath(), "shares"));
             string dataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Setting("DataFolder", "data"));
             int ssdpPort = int.Parse(ssdpAddress.Substring(ssdpAddress.LastIndexOf(':') + 1));
 
-            StandInDevice device = new StandInDevice(ipAddress, ssdpPort, shareRoot, dataFolder, Setting("DeviceModel", "WDMyCloud"), Setting("DeviceHostName", "MyCloud"));
-            device.Start();
+            foreach (string ipAddress in ipAddresses)
+            {
+                new StandInDevice(ipAddress.Trim(), ssdpPort, shareRoot, dataFolder, Setting("DeviceModel", "WDMyCloud"), Setting("DeviceHostName", "MyCloud")).Start();
+            }
             StandInCentralServer centralServer = new StandInCentralServer(Setting("OrionServer", "localhost"));
             centralServer.Start();
 

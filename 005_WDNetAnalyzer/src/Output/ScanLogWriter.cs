@@ -185,6 +185,11 @@ namespace WDNetAnalyzer.Output
         }
         protected void WriteAttachedDevices()
         {
+            // A scan written by ScanLogGenerator records no attached devices.
+            if (Results.HostDevice.HostAttachedDevices == null)
+            {
+                return;
+            }
             foreach (Scan.Device device in Results.HostDevice.HostAttachedDevices.Devices)
             {
                 WriteLine("    Attached Device");
@@ -193,6 +198,12 @@ namespace WDNetAnalyzer.Output
         }
         protected void WriteVendor(Scan.Vendor vendor)
         {
+            // ScanLogGenerator leaves the host's vendor and some software and hardware vendors
+            // unset.
+            if (vendor == null)
+            {
+                return;
+            }
             WriteOptionalProperty("Vendor Name", vendor.VendorName);
             WriteOptionalProperty("Vendor ID", vendor.VendorID);
             WriteOptionalProperty("Email", vendor.Email);
