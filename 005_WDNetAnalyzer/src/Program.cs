@@ -44,17 +44,19 @@ namespace WDNetAnalyzer
 
             string scanFile = WaitForScanLogFile(logFolder, earlierScans);
             Console.WriteLine("Scan log: " + scanFile);
+            // A scan with no device reads back with no device list under mono; there is nothing
+            // to analyze or test then.
+            if (deviceDiscovery.AllDevices.Count == 0)
+            {
+                Console.WriteLine("No devices found.");
+                return 1;
+            }
             Analyze(scanFile);
 
             WDUPnP.Device device = args.Length > 0
                 ? deviceDiscovery.AllDevices.Find(d => d.IP == args[0])
                 : deviceDiscovery.CurrentDevice;
-            string ipAddress = args.Length > 0 ? args[0] : (device != null ? device.IP : null);
-            if (ipAddress == null)
-            {
-                Console.WriteLine("No device to test.");
-                return 1;
-            }
+            string ipAddress = args.Length > 0 ? args[0] : device.IP;
 
             RunDeviceTests(CreateTests(ipAddress, device, appFolder, scanXmlPath, logger), deviceDiscovery);
             deviceDiscovery.Stop();
