@@ -2369,7 +2369,7 @@ namespace MiveTro
         {
             if (IsLogging)
             {
-                Logger.Log(msg, location);
+                Logger.Log(location, msg);
             }
         }
 
@@ -2381,7 +2381,7 @@ namespace MiveTro
         {
             if (IsLogging)
             {
-                Logger.LogError(message, location);
+                Logger.LogError(location, message);
             }
         }
 

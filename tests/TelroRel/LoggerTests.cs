@@ -85,6 +85,28 @@ namespace Tests.TelroRel
         }
 
         [Fact]
+        public void OrionLogsItsMessagesUnderTheirLocation()
+        {
+            global::TelroRel.Logger previous = global::MiveTro.Orion.Logger;
+            bool wasLogging = global::MiveTro.Orion.IsLogging;
+            var logger = new Logger(LogType.TXT, "Co", "App", "orion.txt", _dir);
+            global::MiveTro.Orion.Logger = logger;
+            global::MiveTro.Orion.IsLogging = true;
+            try
+            {
+                global::MiveTro.Orion.LogString("request sent", "Orion.Where");
+
+                string text = WaitForText(logger.LogFilePath, t => t.Contains("request sent"));
+                Assert.Contains("Location=Orion.Where Message=request sent", text);
+            }
+            finally
+            {
+                global::MiveTro.Orion.Logger = previous;
+                global::MiveTro.Orion.IsLogging = wasLogging;
+            }
+        }
+
+        [Fact]
         public void TxtLoggerRollsOverPastLogFileMaxSize()
         {
             string path = Path.Combine(_dir, "big.txt");
