@@ -3,11 +3,9 @@
 // StreamDlnaVideoTest.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Xml;
+using Stubs;
 
 namespace DLNAInterface
 {
@@ -22,8 +20,6 @@ namespace DLNAInterface
         private const string MediaServerType = "urn:schemas-upnp-org:device:MediaServer:1";
 
         private const string DeviceNamespace = "urn:schemas-upnp-org:device-1-0";
-
-        private const string DefaultSsdpAddress = "239.255.255.250:1900";
 
         /// <summary>
         /// MX of the search; answers are collected for one second longer.
@@ -97,7 +93,7 @@ namespace DLNAInterface
         public static List<MediaServer> EnumerateAll()
         {
             List<MediaServer> result = new List<MediaServer>();
-            foreach (string location in Search())
+            foreach (string location in SsdpSearch.Locations(new[] { MediaServerType }, SearchSeconds, (SearchSeconds + 1) * 1000, (client) => { }))
             {
                 MediaServer mediaServer = null;
                 try
@@ -114,56 +110,6 @@ namespace DLNAInterface
                 }
             }
             return result;
-        }
-
-        /// <summary>
-        /// Sends the M-SEARCH and returns the distinct LOCATION headers of the answers.
-        /// </summary>
-        private static List<string> Search()
-        {
-            string ssdpAddress = ConfigurationManager.AppSettings["SsdpAddress"];
-            if (string.IsNullOrEmpty(ssdpAddress))
-            {
-                ssdpAddress = DefaultSsdpAddress;
-            }
-            int colon = ssdpAddress.LastIndexOf(':');
-            IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(ssdpAddress.Substring(0, colon)), int.Parse(ssdpAddress.Substring(colon + 1)));
-
-            string request = "M-SEARCH * HTTP/1.1\r\n" +
-                "HOST: " + ssdpAddress + "\r\n" +
-                "MAN: \"ssdp:discover\"\r\n" +
-                "MX: " + SearchSeconds + "\r\n" +
-                "ST: " + MediaServerType + "\r\n\r\n";
-            byte[] bytes = Encoding.ASCII.GetBytes(request);
-
-            List<string> locations = new List<string>();
-            using (UdpClient udpClient = new UdpClient(new IPEndPoint(IPAddress.Any, 0)))
-            {
-                udpClient.Send(bytes, bytes.Length, endPoint);
-
-                DateTime end = DateTime.Now.AddSeconds(SearchSeconds + 1);
-                while (DateTime.Now < end)
-                {
-                    udpClient.Client.ReceiveTimeout = Math.Max(1, (int)(end - DateTime.Now).TotalMilliseconds);
-                    IPEndPoint remote = null;
-                    byte[] answer;
-                    try
-                    {
-                        answer = udpClient.Receive(ref remote);
-                    }
-                    catch (SocketException)
-                    {
-                        break;
-                    }
-
-                    string location = GetHeader(Encoding.ASCII.GetString(answer), "LOCATION");
-                    if (!string.IsNullOrEmpty(location) && !locations.Contains(location))
-                    {
-                        locations.Add(location);
-                    }
-                }
-            }
-            return locations;
         }
 
         /// <summary>
@@ -207,22 +153,6 @@ namespace DLNAInterface
                         string title = device.SelectSingleNode("d:friendlyName", ns).InnerText.Trim();
                         return new MediaServer(title, location.Host, new MediaContainer(controlUrl, serviceType, "0", title));
                     }
-                }
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// The value of a header in an SSDP answer (case-insensitive name), or null.
-        /// </summary>
-        private static string GetHeader(string message, string name)
-        {
-            foreach (string line in message.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None))
-            {
-                int colon = line.IndexOf(':');
-                if (colon > 0 && string.Compare(line.Substring(0, colon).Trim(), name, true) == 0)
-                {
-                    return line.Substring(colon + 1).Trim();
                 }
             }
             return null;

@@ -3,13 +3,12 @@
 // device description of each responder.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Xml;
+using Stubs;
 
 namespace WDUPnP
 {
@@ -24,7 +23,6 @@ namespace WDUPnP
     {
         #region Fields (7) 
 
-        const string DefaultSsdpAddress = "239.255.255.250:1900";
         /// <summary>
         /// How long replies are collected after the search is sent (the search asks for MX 1).
         /// </summary>
@@ -142,66 +140,26 @@ namespace WDUPnP
         }
 
         /// <summary>
-        /// Sends the M-SEARCH and returns the distinct LOCATION values of the replies.
+        /// Sends the M-SEARCH (ssdp:all, or each included type) and returns the distinct LOCATION
+        /// values of the replies; Stop closes the socket and so ends the window.
         /// </summary>
         List<string> Search(bool searchAll)
         {
-            List<string> locations = new List<string>();
-            string ssdpAddress = ConfigurationManager.AppSettings["SsdpAddress"];
-            if (String.IsNullOrEmpty(ssdpAddress))
-                ssdpAddress = DefaultSsdpAddress;
-            IPEndPoint target = ParseEndPoint(ssdpAddress);
-
             List<string> searchTargets = new List<string>();
             if (searchAll || IncludeDeviceTypes == null || IncludeDeviceTypes.Count == 0)
                 searchTargets.Add("ssdp:all");
             else
                 searchTargets.AddRange(IncludeDeviceTypes.Distinct());
 
-            UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
-            lock (_ClientLock)
-                _Client = client;
             try
             {
-                foreach (string st in searchTargets)
-                {
-                    string request = "M-SEARCH * HTTP/1.1\r\n" +
-                                     "HOST: " + ssdpAddress + "\r\n" +
-                                     "MAN: \"ssdp:discover\"\r\n" +
-                                     "MX: 1\r\n" +
-                                     "ST: " + st + "\r\n\r\n";
-                    byte[] bytes = Encoding.ASCII.GetBytes(request);
-                    client.Send(bytes, bytes.Length, target);
-                }
-
-                DateTime end = DateTime.UtcNow.AddMilliseconds(SearchWindowMs);
-                while (true)
-                {
-                    int left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
-                    if (left <= 0 || !client.Client.Poll(left * 1000, SelectMode.SelectRead))
-                        break;
-                    IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                    string reply = Encoding.ASCII.GetString(client.Receive(ref from));
-                    string location = GetHeader(reply, "LOCATION");
-                    if (!String.IsNullOrEmpty(location) && !locations.Contains(location))
-                        locations.Add(location);
-                }
-            }
-            catch (SocketException)
-            {
-                // A reply that cannot be read ends the window with what was collected.
-            }
-            catch (ObjectDisposedException)
-            {
-                // Stop closed the socket.
+                return SsdpSearch.Locations(searchTargets, 1, SearchWindowMs, (client) => { lock (_ClientLock) _Client = client; });
             }
             finally
             {
                 lock (_ClientLock)
                     _Client = null;
-                client.Close();
             }
-            return locations;
         }
 
         /// <summary>
@@ -268,34 +226,6 @@ namespace WDUPnP
                     return child.InnerText.Trim();
             }
             return "";
-        }
-
-        /// <summary>
-        /// Value of an HTTP-style header in an SSDP reply (name ignores case), or null.
-        /// </summary>
-        static string GetHeader(string message, string name)
-        {
-            foreach (string line in message.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None))
-            {
-                int colon = line.IndexOf(':');
-                if (colon > 0 && String.Equals(line.Substring(0, colon).Trim(), name, StringComparison.OrdinalIgnoreCase))
-                    return line.Substring(colon + 1).Trim();
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// "host:port" to an end point; the host may be an IP address or a name.
-        /// </summary>
-        static IPEndPoint ParseEndPoint(string hostAndPort)
-        {
-            int colon = hostAndPort.LastIndexOf(':');
-            string host = hostAndPort.Substring(0, colon);
-            int port = Int32.Parse(hostAndPort.Substring(colon + 1));
-            IPAddress address;
-            if (!IPAddress.TryParse(host, out address))
-                address = System.Net.Dns.GetHostAddresses(host).First((a) => a.AddressFamily == AddressFamily.InterNetwork);
-            return new IPEndPoint(address, port);
         }
 
         #endregion Methods 
