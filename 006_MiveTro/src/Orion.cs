@@ -1581,7 +1581,9 @@ namespace MiveTro
 
                 HttpWebRequest request = _httpHelper.GetRequest(URLToUse, param, "PUT");
 
-                _httpHelper.GetResponse(request, false);
+                using (_httpHelper.GetResponse(request, false))
+                {
+                }
 
                 result = CreateOrRenameUserResult.Successful;
             }

@@ -69,7 +69,9 @@ namespace MiveTro
             AddRequestContent(request, requestData);
             
             // Any status other than 200 is reported as a failure, including other 2xx codes.
-            _httpHelper.GetResponse(request, true);
+            using (_httpHelper.GetResponse(request, true))
+            {
+            }
             if(_httpHelper.LastHttpStatusCode != HttpStatusCode.OK)
                 throw new Exception(string.Format("Set auto firmware update to {0} - failed", enabled.ToString()));
         }

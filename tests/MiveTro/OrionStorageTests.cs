@@ -180,6 +180,26 @@ namespace Tests.MiveTro
             }
         }
 
+        /// <summary>
+        /// HttpHelper allows ten connections to a host; each call must close its response.
+        /// </summary>
+        [Fact]
+        public void UpdateUserAndMyBookLiveAutoUpdateCloseTheirResponses()
+        {
+            using (var stub = new RestStub())
+            using (var orion = new Orion(RestStub.Ip))
+            using (var mbl = new OrionMBL(RestStub.Ip))
+            {
+                stub.On("PUT", "users/bob", 200, "<users><status>success</status></users>")
+                    .On("PUT", "firmware_update_configuration", 200, "<firmware_update_configuration><status>success</status></firmware_update_configuration>");
+                for (int i = 0; i < 12; i++)
+                {
+                    Assert.Equal(Orion.CreateOrRenameUserResult.Successful, orion.UpdateUser("bob", null, "Bob " + i));
+                    mbl.SetAutoUpdateFirmware(true, "admin", "admin", "1", "4");
+                }
+            }
+        }
+
         [Fact]
         public void ShareJobs()
         {
