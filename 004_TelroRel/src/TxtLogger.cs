@@ -58,6 +58,8 @@ namespace TelroRel
             _lastEntryCount = 0;
 
             _saveTimer.Enabled = true;
+
+            AppDomain.CurrentDomain.ProcessExit += OnApplicationExit;
         }
 
         public string LogFilePath

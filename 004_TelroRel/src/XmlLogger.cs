@@ -59,6 +59,8 @@ namespace TelroRel
             _numberOfLogEntries = 0;
 
             _saveTimer.Enabled = true;
+
+            AppDomain.CurrentDomain.ProcessExit += OnApplicationExit;
         }
 
         public string LogFilePath
