@@ -7,7 +7,8 @@
  * M-SEARCH for each URN given at Initialize to the address in the environment variable
  * SSDP_ADDRESS ("host:port", default 239.255.255.250:1900). It reports each responder through
  * onDeviceAdded (protocol "UPnP", or what a reply's X-PROTOCOL header names, which the tests
- * use) and then calls onScanDone. Text crosses the way mono marshals it: string[] and
+ * use), with what it reads from the device's description at LOCATION and from its REST system
+ * information over plain http, and then calls onScanDone. Text crosses the way mono marshals it: string[] and
  * string arrive as UTF-16 pointers, the callback's BSTRs are UTF-16 chars after a uint32 byte
  * count, and the out version is malloc'd UTF-16, which mono frees. Texts are ASCII here (URNs,
  * model numbers, SSDP headers).
@@ -22,6 +23,7 @@
 #include <string.h>
 #include <strings.h>
 #include <sys/socket.h>
+#include <sys/time.h>
 #include <time.h>
 #include <unistd.h>
 
@@ -29,6 +31,8 @@
 #define DEFAULT_SSDP_ADDRESS "239.255.255.250:1900"
 /* How long a round waits for replies after its M-SEARCHes (MX is 1 second). */
 #define SEARCH_WAIT_MS 2000
+/* How long a device's http request may take to connect, and then each read of its reply. */
+#define HTTP_TIMEOUT_S 2
 
 typedef uint16_t char16;
 
@@ -132,6 +136,66 @@ static void Header(const char *reply, const char *name, char *value, size_t size
     }
 }
 
+/* Copies the text of the first <name> element of an XML document; "" when absent. */
+static void Element(const char *xml, const char *name, char *value, size_t size)
+{
+    char open[64], close[64];
+    snprintf(open, sizeof open, "<%s>", name);
+    snprintf(close, sizeof close, "</%s>", name);
+    const char *start = strstr(xml, open);
+    const char *end = start != NULL ? strstr(start, close) : NULL;
+    size_t length = end != NULL ? (size_t)(end - start) - strlen(open) : 0;
+    if (length >= size)
+        length = size - 1;
+    memcpy(value, end != NULL ? start + strlen(open) : "", length);
+    value[length] = 0;
+}
+
+/* GETs an http URL ("http://host[:port]/path") and copies the body of a 200 reply; 0 on failure. */
+static int HttpGet(const char *url, char *body, size_t size)
+{
+    char authority[256], host[256];
+    if (strncasecmp(url, "http://", 7) != 0)
+        return 0;
+    const char *path = url + 7 + strcspn(url + 7, "/");
+    snprintf(authority, sizeof authority, "%.*s", (int)(path - url - 7), url + 7);
+    snprintf(host, sizeof host, "%s", authority);
+    char *port = strchr(host, ':');
+    if (port != NULL)
+        *port++ = 0;
+    struct addrinfo hints = { 0 }, *target = NULL;
+    hints.ai_family = AF_INET;
+    hints.ai_socktype = SOCK_STREAM;
+    if (getaddrinfo(host, port != NULL ? port : "80", &hints, &target) != 0)
+        return 0;
+
+    int sock = socket(AF_INET, SOCK_STREAM, 0);
+    struct timeval timeout = { HTTP_TIMEOUT_S, 0 };
+    setsockopt(sock, SOL_SOCKET, SO_RCVTIMEO, &timeout, sizeof timeout);
+    setsockopt(sock, SOL_SOCKET, SO_SNDTIMEO, &timeout, sizeof timeout);
+    char reply[16384];
+    size_t length = 0;
+    if (connect(sock, target->ai_addr, target->ai_addrlen) == 0)
+    {
+        char request[1024];
+        int requestLength = snprintf(request, sizeof request, "GET %s HTTP/1.0\r\nHost: %s\r\nConnection: close\r\n\r\n",
+            path[0] != 0 ? path : "/", authority);
+        send(sock, request, requestLength, 0);
+        ssize_t received;
+        while (length < sizeof reply - 1 && (received = recv(sock, reply + length, sizeof reply - 1 - length, 0)) > 0)
+            length += received;
+    }
+    close(sock);
+    freeaddrinfo(target);
+    reply[length] = 0;
+
+    const char *content = strstr(reply, "\r\n\r\n");
+    if (strncmp(reply, "HTTP/1.", 7) != 0 || strncmp(reply + 8, " 200", 4) != 0 || content == NULL)
+        return 0;
+    snprintf(body, size, "%s", content + 4);
+    return 1;
+}
+
 /* Search */
 
 static int IsCurrent(const Search *search)
@@ -170,13 +234,28 @@ static void Report(const Search *search, const char *reply, const struct sockadd
         strcpy(protocol, "UPnP");
     inet_ntop(AF_INET, &from->sin_addr, ip, sizeof ip);
 
+    /* What the engine reads from the device: its UPnP description at LOCATION and, from its REST
+       API, the MAC address; REST_Failed tells that the REST request failed. */
+    char description[16384] = "", information[16384] = "", url[128];
+    char friendlyName[256], serialNumber[256], modelDescription[256], manufacturer[256], presentationURL[512], macAddress[64];
+    HttpGet(location, description, sizeof description);
+    snprintf(url, sizeof url, "http://%s/api/1.0/rest/system_information", ip);
+    int restFailed = !HttpGet(url, information, sizeof information);
+    Element(description, "friendlyName", friendlyName, sizeof friendlyName);
+    Element(description, "serialNumber", serialNumber, sizeof serialNumber);
+    Element(description, "modelDescription", modelDescription, sizeof modelDescription);
+    Element(description, "manufacturer", manufacturer, sizeof manufacturer);
+    Element(description, "presentationURL", presentationURL, sizeof presentationURL);
+    Element(information, "mac_address", macAddress, sizeof macAddress);
+
     /* ipAddress, friendlyName, serialNumber, protocol, modelDescription, manufacturer,
-       modelNumber, presentationURL, UDN, type, documentURL, MACAddress; REST_Failed is false. */
-    const char *values[12] = { ip, "", "", protocol, "", "", search->models[i], "", udn, type, location, "" };
+       modelNumber, presentationURL, UDN, type, documentURL, MACAddress */
+    const char *values[12] = { ip, friendlyName, serialNumber, protocol, modelDescription, manufacturer,
+        search->models[i], presentationURL, udn, type, location, macAddress };
     char16 *b[12];
     for (int v = 0; v < 12; v++)
         b[v] = NewBstr(values[v]);
-    search->onDeviceAdded(b[0], b[1], b[2], b[3], 0, b[4], b[5], b[6], b[7], b[8], b[9], b[10], b[11]);
+    search->onDeviceAdded(b[0], b[1], b[2], b[3], restFailed, b[4], b[5], b[6], b[7], b[8], b[9], b[10], b[11]);
     for (int v = 0; v < 12; v++)
         FreeBstr(b[v]);
 }

@@ -82,7 +82,7 @@ namespace Tests.Enhanced
                             continue;
                         foreach (var answer in Answers)
                         {
-                            string reply = "HTTP/1.1 200 OK\r\nCACHE-CONTROL: max-age=1800\r\nLOCATION: http://" + answer.Key + ":80/nas.xml\r\nST: " + MyCloudUrn + "\r\nUSN: uuid:nas-" + answer.Key + "::" + MyCloudUrn + "\r\n" + (answer.Value == null ? "" : "X-PROTOCOL: " + answer.Value + "\r\n") + "\r\n";
+                            string reply = "HTTP/1.1 200 OK\r\nCACHE-CONTROL: max-age=1800\r\nLOCATION: http://" + answer.Key + ":80/upnp/nas.xml\r\nST: " + MyCloudUrn + "\r\nUSN: uuid:nas-" + answer.Key + "::" + MyCloudUrn + "\r\n" + (answer.Value == null ? "" : "X-PROTOCOL: " + answer.Value + "\r\n") + "\r\n";
                             byte[] bytes = Encoding.ASCII.GetBytes(reply);
                             using (var device = new UdpClient(new IPEndPoint(IPAddress.Parse(answer.Key), 0)))
                             {
@@ -128,19 +128,33 @@ namespace Tests.Enhanced
 
         #region Tests
 
+        /// <summary>
+        /// The engine reads the device's description at LOCATION and its REST system information
+        /// from the stand-in device on 127.0.0.61.
+        /// </summary>
         [Fact]
         public void StartFindsTheDeviceThroughTheNativeEngine()
         {
-            List<WDUPnP.Device> devices = RunRound(new KeyValuePair<string, string>("127.0.0.61", null));
+            string shareRoot = Path.Combine(Path.GetTempPath(), "ede-" + Guid.NewGuid().ToString("N"));
+            using (global::StandIn.StandInDevice nas = new global::StandIn.StandInDevice("127.0.0.61", SsdpPort + 1, shareRoot, "data", "WDMyCloud", "Nas61"))
+            {
+                nas.Start();
+                List<WDUPnP.Device> devices = RunRound(new KeyValuePair<string, string>("127.0.0.61", null));
 
-            WDUPnP.Device device = Assert.Single(devices);
-            Assert.Equal("127.0.0.61", device.IP);
-            Assert.True(device.FoundByUPnP);
-            Assert.Equal("sq", device.ModelNumber);
-            Assert.Equal("uuid:nas-127.0.0.61", device.UDN);
-            Assert.Equal(MyCloudUrn, device.Type);
-            Assert.Equal("http://127.0.0.61:80/nas.xml", device.DocumentURL);
-            Assert.Equal("EDE 1.0.0.0", _fixture.Discovery.DiscoveryEngineVersion);
+                WDUPnP.Device device = Assert.Single(devices);
+                Assert.Equal("127.0.0.61", device.IP);
+                Assert.True(device.FoundByUPnP);
+                Assert.Equal("sq", device.ModelNumber);
+                Assert.Equal("uuid:nas-127.0.0.61", device.UDN);
+                Assert.Equal(MyCloudUrn, device.Type);
+                Assert.Equal("http://127.0.0.61:80/upnp/nas.xml", device.DocumentURL);
+                Assert.Equal(new[] { "Nas61", nas.SerialNumber, nas.ModelDescription, nas.MacAddress, nas.BaseUrl + "/" },
+                    new[] { device.FriendlyName, device.SerialNumber, device.ModelDescription, device.MacAddress, device.PresentationURL });
+                Assert.False(string.IsNullOrEmpty(device.Manufacturer));
+                Assert.False(device.RESTFailed);
+                Assert.Equal("EDE 1.0.0.0", _fixture.Discovery.DiscoveryEngineVersion);
+            }
+            Directory.Delete(shareRoot, true);
         }
 
         [Fact]
@@ -158,6 +172,7 @@ namespace Tests.Enhanced
                 return (d.FoundByUPnP ? "UPnP" : "") + (d.FoundByHTTP ? "HTTP" : "") + (d.FoundByHNAP ? "HNAP" : "");
             };
             Assert.Equal(4, devices.Count);
+            Assert.True(devices.All(d => d.RESTFailed));
             Assert.Equal("UPnP", found("127.0.0.62"));
             Assert.Equal("HTTP", found("127.0.0.63"));
             Assert.Equal("HNAP", found("127.0.0.64"));
