@@ -151,22 +151,30 @@ static void Element(const char *xml, const char *name, char *value, size_t size)
     value[length] = 0;
 }
 
-/* GETs an http URL ("http://host[:port]/path") and copies the body of a 200 reply; 0 on failure. */
-static int HttpGet(const char *url, char *body, size_t size)
+/* Looks up "host[:port]" (defaultPort when it has none) for IPv4 sockets of the type; NULL on failure. */
+static struct addrinfo *Lookup(const char *address, const char *defaultPort, int socketType)
 {
-    char authority[256], host[256];
-    if (strncasecmp(url, "http://", 7) != 0)
-        return 0;
-    const char *path = url + 7 + strcspn(url + 7, "/");
-    snprintf(authority, sizeof authority, "%.*s", (int)(path - url - 7), url + 7);
-    snprintf(host, sizeof host, "%s", authority);
-    char *port = strchr(host, ':');
+    char host[256];
+    snprintf(host, sizeof host, "%s", address);
+    char *port = strrchr(host, ':');
     if (port != NULL)
         *port++ = 0;
     struct addrinfo hints = { 0 }, *target = NULL;
     hints.ai_family = AF_INET;
-    hints.ai_socktype = SOCK_STREAM;
-    if (getaddrinfo(host, port != NULL ? port : "80", &hints, &target) != 0)
+    hints.ai_socktype = socketType;
+    return getaddrinfo(host, port != NULL ? port : defaultPort, &hints, &target) == 0 ? target : NULL;
+}
+
+/* GETs an http URL ("http://host[:port]/path") and copies the body of a 200 reply; 0 on failure. */
+static int HttpGet(const char *url, char *body, size_t size)
+{
+    char authority[256];
+    if (strncasecmp(url, "http://", 7) != 0)
+        return 0;
+    const char *path = url + 7 + strcspn(url + 7, "/");
+    snprintf(authority, sizeof authority, "%.*s", (int)(path - url - 7), url + 7);
+    struct addrinfo *target = Lookup(authority, "80", SOCK_STREAM);
+    if (target == NULL)
         return 0;
 
     int sock = socket(AF_INET, SOCK_STREAM, 0);
@@ -268,15 +276,7 @@ static void *SearchThread(void *argument)
     if (address == NULL || address[0] == 0)
         address = DEFAULT_SSDP_ADDRESS;
 
-    char host[256];
-    snprintf(host, sizeof host, "%s", address);
-    char *port = strrchr(host, ':');
-    if (port != NULL)
-        *port++ = 0;
-    struct addrinfo hints = { 0 }, *target = NULL;
-    hints.ai_family = AF_INET;
-    hints.ai_socktype = SOCK_DGRAM;
-    getaddrinfo(host, port != NULL ? port : "1900", &hints, &target);
+    struct addrinfo *target = Lookup(address, "1900", SOCK_DGRAM);
 
     int sock = socket(AF_INET, SOCK_DGRAM, 0);
     for (int i = 0; target != NULL && i < search->count; i++)
