@@ -20,8 +20,8 @@ namespace WDDeviceDiscovery
         List<DiscoveryEngineBase> _DiscoveryEngines = new List<DiscoveryEngineBase>();
         List<WDUPnP.Device> _AvailableDevices;
         /// <summary>
-        /// Gathers every device reported during the current scan round. OnDiscoveryFinished
-        /// compares it with _AvailableDevices and then clears it.
+        /// Gathers every device reported during the current scan round, less those reported
+        /// removed in it. OnDiscoveryFinished compares it with _AvailableDevices and then clears it.
         /// </summary>
         List<WDUPnP.Device> _NewlyDiscoveredDevices;
         WDUPnP.Device _CurrentDevice = null;
@@ -284,11 +284,16 @@ namespace WDDeviceDiscovery
                 _NewlyDiscoveredDevices.Add(device);
 
                 // A device already seen at the same IP is updated in place. That way one unit
-                // found by several protocols appears once, with several FoundBy flags set.
+                // found by several protocols appears once, with several FoundBy flags set. This
+                // round's first report of the IP is updated too, since the round end may rebuild
+                // the list from this round's reports.
                 WDUPnP.Device deviceFound = _AvailableDevices.Find((d) => d.IP == device.IP);
                 if (deviceFound != null)
                 {
                     SetDeviceDiscoveryProperties(deviceFound, device.FriendlyName, howFound, device.RESTFailed);
+                    WDUPnP.Device firstThisRound = _NewlyDiscoveredDevices.Find((d) => d.IP == device.IP);
+                    if (firstThisRound != deviceFound)
+                        SetDeviceDiscoveryProperties(firstThisRound, device.FriendlyName, howFound, device.RESTFailed);
                 }
                 else
                 {
@@ -310,9 +315,12 @@ namespace WDDeviceDiscovery
             bool currentDevice;
             lock (_AvailableDevices)
             {
-                // Matches with Equals, and so does Remove. IP matching is not used here.
+                // Matches with Equals, and so does Remove. IP matching is not used here. The
+                // device's reports this round are dropped too, so the round end does not bring it
+                // back.
                 currentDevice = _CurrentDevice != null && _CurrentDevice.Equals(device);
                 _AvailableDevices.Remove(device);
+                _NewlyDiscoveredDevices.RemoveAll((d) => d.Equals(device));
                 if (currentDevice)
                 {
                     _CurrentDevice = null;
@@ -345,9 +353,7 @@ namespace WDDeviceDiscovery
                         _CurrentDevice = null;
 
                     string logMsg;
-                    // This logs the added list under the label "Removed: ", and deviceRemoved is
-                    // never logged.
-                    logMsg = DumpDeviceList(deviceAdded, "Removed: ");
+                    logMsg = DumpDeviceList(deviceAdded, "Added: ") + " " + DumpDeviceList(deviceRemoved, "Removed: ");
                     Logger.Log("DeviceDiscovery::OnDiscoveryFinished", logMsg);
 
                     // The list is replaced with this round's results. For example, if A and B were
@@ -359,6 +365,13 @@ namespace WDDeviceDiscovery
                         if (!doesAlreadyExist || DeviceTypes == null)   // Do not allow duplicates
                             _AvailableDevices.Add(device);
                     }
+
+                    // The selection moves to this round's device at the same IP. When that IP was
+                    // not found this round, the lowest device by IP is selected instead.
+                    _CurrentDevice = _CurrentDevice == null ? null : _AvailableDevices.Find((d) => d.IP == _CurrentDevice.IP);
+                    if (_CurrentDevice != null)
+                        _CurrentDevice.IsSelected = true;
+                    SelectFirstDevice();
                 }
                 _NewlyDiscoveredDevices.Clear();
             }

@@ -199,12 +199,19 @@ namespace WDDeviceDiscovery
 
 
         /// <summary>
-        /// Finish is reported even if no device answered. An exception from Refresh skips it,
-        /// leaving IsScanning true.
+        /// Finish is reported even if no device answered. An exception from Refresh is logged and
+        /// the finish is still reported.
         /// </summary>
         private void StartScanning_Task(int restTimeOut)
         {
-            this._PingRestDeviceDiscovery.Refresh(restTimeOut);
+            try
+            {
+                this._PingRestDeviceDiscovery.Refresh(restTimeOut);
+            }
+            catch (Exception ex)
+            {
+                this.Logger.LogError("PingRestDiscoveryEngine::StartScanning_Task", ex.Message, ex);
+            }
             OnDiscoveryFinished();
         }
 

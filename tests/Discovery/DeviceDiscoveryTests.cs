@@ -111,6 +111,9 @@ namespace Tests.Discovery
             dd.RoundEnd();
             Assert.Same(b2, Assert.Single(dd.AllDevices));
             Assert.Equal(1, changed);
+            // The selected 10.0.0.1 is gone, so the remaining device is selected.
+            Assert.Same(b2, dd.CurrentDevice);
+            Assert.True(b2.IsSelected);
 
             // A round that finds nothing empties the list and the selection.
             dd.RoundEnd();

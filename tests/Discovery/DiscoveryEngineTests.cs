@@ -103,6 +103,20 @@ namespace Tests.Discovery
         }
 
         [Fact]
+        public void PingRestRoundEndsWhenRefreshThrows()
+        {
+            DeviceDiscovery dd = Create(false, true);
+            // A subscriber that fails while the round runs makes the engine's Refresh throw.
+            dd.SubscribeToDiscoveryEvents(this, (s, e) => { if (dd.IsScanning) throw new InvalidOperationException(); });
+            using (FakeNas nas = new FakeNas())
+            {
+                for (int round = 0; round < 3 && dd.AllDevices.Count == 0; round++)
+                    RunRound(dd);
+                Assert.Single(dd.AllDevices);
+            }
+        }
+
+        [Fact]
         public void PingRestEngineMapsTheSystemInformation()
         {
             DeviceDiscovery dd = Create(false, true);
