@@ -118,13 +118,15 @@ namespace Tests.Shares
             Assert.Null(information.DestinationFilepath2);
         }
 
-        [Fact]
-        public void CleanupLogsAFailedDeleteAndStillRemovesTheDrive()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CleanupLogsAFailedDeleteAndStillRemovesTheDrive(bool locked)
         {
             TestInformation information = MakeInformation();
             new MapShareTest().Execute(information);
             new FileCopyTest().Execute(information);
-            StubbornCleanup cleanup = new StubbornCleanup();
+            StubbornCleanup cleanup = new StubbornCleanup { Locked = locked };
 
             cleanup.Execute(information);
 
@@ -196,12 +198,19 @@ namespace Tests.Shares
         }
 
         /// <summary>
-        /// Cleanup whose deletes leave the files in place, keeping the errors it logs.
+        /// Cleanup whose deletes leave the files in place, or throw as for a locked file, keeping
+        /// the errors it logs.
         /// </summary>
         private class StubbornCleanup : ShareJobTests.RecordingCleanup
         {
+            public bool Locked { get; set; }
+
             protected override void FileDelete(string filePath)
             {
+                if (Locked)
+                {
+                    throw new IOException("The file is in use");
+                }
             }
         }
 

@@ -22,6 +22,7 @@ namespace Tests.Start
         {
             _device = new StandInDevice("127.0.0.1", 1900, "/tmp/wdnas-tests/shares", "data", "WDMyCloud", "StartNas");
             _device.Start();
+            Directory.CreateDirectory(_folder);
         }
 
         public void Dispose()
@@ -55,6 +56,42 @@ namespace Tests.Start
             Assert.True(summary.DuplicateName.Passed);
             Assert.True(summary.FileCopy.ToDetails.Compared);
             Assert.Single(Directory.GetFiles(logFolder, "Tests_*.xml"));
+        }
+
+        [Fact]
+        public void ScanFileWithAnEmptyOrUnregisteredDeviceTypeReadsItAsUnknown()
+        {
+            string scanFile = Path.Combine(_folder, "Scan_1.xml");
+            File.WriteAllText(scanFile, "<WdNetScanResults><Device><DeviceType>network drive</DeviceType></Device><Device><DeviceType /></Device></WdNetScanResults>");
+
+            var devices = WDNetAnalyzer.Scan.Results.FromXmlFile(scanFile).Devices;
+
+            Assert.Equal(new[] { "Unknown", "Unknown" }, devices.Select(d => (string)d.DeviceType));
+        }
+
+        [Fact]
+        public void PingThroughputComesFromTheRoundTripTimes()
+        {
+            var data = new WDNetAnalyzer.DeviceTests.Results.Ping.Data();
+
+            new TimedPing().LogTwoRepliesOf500Milliseconds(data);
+
+            Assert.Equal(2.0, data.AverageRoundTripSpeed);
+        }
+
+        /// <summary>
+        /// PingTest logging two replies of 1 MB that took 500 ms each.
+        /// </summary>
+        class TimedPing : PingTest
+        {
+            public void LogTwoRepliesOf500Milliseconds(WDNetAnalyzer.DeviceTests.Results.Ping.Data data)
+            {
+                TestInformation = new TestInformation { Logger = new global::TelroRel.Logger(global::TelroRel.LogType.NULL) };
+                Data = new byte[1024 * 1024];
+                PingCount = SuccessCount = 2;
+                TotalMilliseconds = 1000;
+                LogResults("127.0.0.1", data);
+            }
         }
     }
 }

@@ -22,7 +22,8 @@ namespace WDNetAnalyzer.DeviceTests
     }
 
     /// <summary>
-    /// Checks again after deleting, so a file that is still there is logged as an error.
+    /// Checks again after deleting, so a file that is still there is logged as an error. A file
+    /// that is locked or denied is logged as an error too.
     /// </summary>
     protected void DeleteFile(string filePath)
     {
@@ -30,7 +31,15 @@ namespace WDNetAnalyzer.DeviceTests
       {
         if (FileExists(filePath))
         {
-          FileDelete(filePath);
+          try
+          {
+            FileDelete(filePath);
+          }
+          catch (Exception ex)
+          {
+            LogError("Failed: cannot delete " + filePath + ", " + ex.Message);
+            return;
+          }
           if (!FileExists(filePath))
           {
             LogInformation("Deleted " + filePath);

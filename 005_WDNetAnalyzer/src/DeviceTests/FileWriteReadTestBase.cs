@@ -78,7 +78,7 @@ namespace WDNetAnalyzer.DeviceTests
       WriteTimeMilliseconds = Stopwatch.ElapsedMilliseconds;
       // Counts bytes from chunks really written. Example: 100 chunks of 1,048,576 bytes in 2,000
       // ms is about 50 MB/s.
-      WriteByteCount = WriteData.Count * ChunkSize;
+      WriteByteCount = (long)WriteData.Count * ChunkSize;
       // A time of zero milliseconds gives an infinite or NaN rate.
       double writeRate = ((WriteByteCount * 1000f) / WriteTimeMilliseconds) / 1024f / 1024f;
       return writeRate;
@@ -139,7 +139,7 @@ namespace WDNetAnalyzer.DeviceTests
       Stopwatch = new Stopwatch();
       PerformReads();
       ReadTimeMilliseconds = Stopwatch.ElapsedMilliseconds;
-      long readByteCount = ReadData.Count * ChunkSize;
+      long readByteCount = (long)ReadData.Count * ChunkSize;
       double readRate = ((readByteCount * 1000f) / ReadTimeMilliseconds) / 1024f / 1024f;
       return readRate;
     }
@@ -158,9 +158,14 @@ namespace WDNetAnalyzer.DeviceTests
           {
             byte[] buffer = new byte[ChunkSize];
             Stopwatch.Start();
-            // One Read call may return fewer than ChunkSize bytes, but the whole buffer is still
-            // stored, so the compare then fails.
-            int readLength = Read(stream, buffer, 0, ChunkSize);
+            // One Read call may return fewer than ChunkSize bytes, so reading goes on until the
+            // chunk is full or the file ends.
+            int readLength = 0;
+            int length;
+            while (readLength < ChunkSize && (length = Read(stream, buffer, readLength, ChunkSize - readLength)) > 0)
+            {
+              readLength += length;
+            }
             Stopwatch.Stop();
             if (readLength == 0)
             {

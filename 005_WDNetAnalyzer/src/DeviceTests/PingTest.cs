@@ -136,7 +136,13 @@ namespace WDNetAnalyzer.DeviceTests
 
             // Now that's done, what was the throughput? (aka round trip ping speed MB/s)
 
-            double averageRoundTripSpeed = Data.Length * 1000.0f / 1024.0f / 1024.0f;  // Normalize bytes/millisecond to 1 MB/s
+            // Stays 0 when no reply took a measurable time, to avoid dividing by zero.
+            double averageRoundTripSpeed = 0;
+
+            if (TotalMilliseconds != 0)
+            {
+                averageRoundTripSpeed = Data.Length * SuccessCount * 1000.0f / TotalMilliseconds / 1024.0f / 1024.0f;  // Normalize bytes/millisecond to 1 MB/s
+            }
 
             message = string.Format("Average round trip throughput: {0:F1} MB/s", averageRoundTripSpeed);
             LogInformation(message);

@@ -72,8 +72,8 @@ namespace WDNetAnalyzer.DeviceTests
         protected List<MediaServer> MediaServers { get; set; }
 
         /// <summary>
-        /// Tries the first folder layout, then falls back to the second one. Returns false only if
-        /// neither yields a playable URI.
+        /// Tries the first folder layout, then falls back to the second one. Returns false if
+        /// neither yields a playable URI or the playback stops before its end.
         /// </summary>
         protected bool PlaySampleMediaFile(MediaServer mediaServer)
         {
@@ -159,6 +159,12 @@ namespace WDNetAnalyzer.DeviceTests
                 LogErrorAndThrow("Timed out waiting for media server search");
             }
 
+            // The search logged its error and left no list when it threw.
+            if (MediaServers == null)
+            {
+                LogErrorAndThrow("Media server search failed");
+            }
+
             // Either match by IP address or by title
             MediaServer result = MediaServers.Find(m => m.IpAddress == TitleOrIpAddress || 
                 string.Compare(((ITreeNode)m).Title, TitleOrIpAddress, true) == 0);
@@ -240,11 +246,18 @@ namespace WDNetAnalyzer.DeviceTests
                     duration = mediaPlayer.NaturalDuration;
                     mediaPlayer.Play();
 
-                    // Wait for length of sample video to complete
+                    // Wait for length of sample video to complete, plus as long as the wait for its
+                    // length; a stream that stalls or stops before its end fails the playback.
+                    DateTime playTimeout = DateTime.Now + duration.TimeSpan + TimeSpan.FromMilliseconds(attempts * 100);
                     do
                     {
                         Thread.Sleep(100);
-                    } while (mediaPlayer.Position < duration.TimeSpan);
+                    } while (mediaPlayer.Position < duration.TimeSpan && DateTime.Now < playTimeout);
+
+                    if (mediaPlayer.Position < duration.TimeSpan)
+                    {
+                        return false;
+                    }
                 }
                 else
                 {
@@ -255,8 +268,10 @@ namespace WDNetAnalyzer.DeviceTests
             }
             finally
             {
-                // The original volume is restored in finally, even if playback throws.
+                // The original volume is restored and the player closed in finally, even if
+                // playback throws.
                 mediaPlayer.Volume = volume;
+                mediaPlayer.Close();
             }
             return true;
         }

@@ -13,7 +13,7 @@ namespace WDNetAnalyzer.Scan
 
 		/// <summary>
 		/// Every constructed DeviceType registers its name here, so the string-to-DeviceType
-		/// conversion only succeeds for names that were constructed first.
+		/// conversion only finds names that were constructed first.
 		/// </summary>
 		private static Dictionary<string, DeviceType> nameMap = new Dictionary<string, DeviceType>();
 
@@ -63,12 +63,17 @@ namespace WDNetAnalyzer.Scan
 		}
 
 		/// <summary>
-		/// Throws KeyNotFoundException for any name not registered, including text from a file that
+		/// Gives Unknown for any name not registered, including text from a file that is empty or
 		/// differs in case or spelling.
 		/// </summary>
 		public static implicit operator DeviceType(string name)
 		{
-			return nameMap[name];
+			DeviceType deviceType;
+			if (!nameMap.TryGetValue(name, out deviceType))
+			{
+				deviceType = Unknown;
+			}
+			return deviceType;
 		}
 
 		public override string ToString()

@@ -26,15 +26,13 @@ namespace WDNetAnalyzer.Scan
 
 		public override bool Equals(object obj)
 		{
-			// The cast throws for a non-IpAddress argument, and the comparison throws when the
-			// stored address is null.
-			IpAddress idAddress = (IpAddress)obj;
-			return address.Equals(idAddress.address);
+			// A non-IpAddress argument is not equal, and two null addresses are.
+			return obj is IpAddress && String.Equals(address, ((IpAddress)obj).address);
 		}
 
 		public override int GetHashCode()
 		{
-			return address.GetHashCode();
+			return (address == null) ? 0 : address.GetHashCode();
 		}
 		
 		public override string ToString()

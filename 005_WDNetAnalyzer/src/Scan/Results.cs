@@ -30,7 +30,7 @@ namespace WDNetAnalyzer.Scan
 			Encoding defaultEncoding = Encoding.GetEncoding("ISO-8859-1");
 			XmlSerializer serializer = MakeSerializerWithoutException(typeof(Results));
 
-			using (FileStream fileStream = new FileStream(xmlFilePath, FileMode.Open))
+			using (FileStream fileStream = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Read))
 			using (TextReader textReader = new StreamReader(fileStream, defaultEncoding))
 			{
 				results = serializer.Deserialize(textReader) as Results;
