@@ -25,7 +25,7 @@ namespace WDHttpHelper
         static HttpHelper()
         {
             ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallback;
-            ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3;
+            ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.SystemDefault;
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.DefaultConnectionLimit = 10;
         }
@@ -107,7 +107,7 @@ namespace WDHttpHelper
                     catch { }
                     if (0 == ts)
                         ts = 10000;
-                    _sleepTime = new TimeSpan((long)ts);
+                    _sleepTime = TimeSpan.FromMilliseconds(ts);
                 }
 
                 return _sleepTime.Value;
@@ -150,7 +150,7 @@ namespace WDHttpHelper
                     catch { }
                     if (0 == ts)
                         ts = 10000;
-                    _uploadSleepTime = new TimeSpan((long)ts);
+                    _uploadSleepTime = TimeSpan.FromMilliseconds(ts);
                 }
 
                 return _uploadSleepTime.Value;
@@ -415,10 +415,12 @@ namespace WDHttpHelper
             MemoryStream s = null;
             try
             {
-                System.Net.WebResponse response = request.GetResponse();
-                SaveHttpStatus(response);
-                s = GetResponseMemoryStream(response);
-                WriteLog(s);
+                using (System.Net.WebResponse response = request.GetResponse())
+                {
+                    SaveHttpStatus(response);
+                    s = GetResponseMemoryStream(response);
+                    WriteLog(s);
+                }
             }
             catch (Exception ex)
             {
@@ -492,6 +494,9 @@ namespace WDHttpHelper
             {
                 throw ex;
             }
+
+            if (null != r)
+                r.Close();
         }
 
         public void GetWebExceptionResponse(Exception ex, out string response, out HttpStatusCode status)

@@ -8,7 +8,8 @@ namespace WDHttpHelper
     {
         public static T Deserialize<T>(string json)
         {
-            json = json.Trim('[', ']');
+            if (!typeof(System.Collections.IEnumerable).IsAssignableFrom(typeof(T)))
+                json = json.Trim('[', ']');
             var jsonMS = new MemoryStream(Encoding.UTF8.GetBytes(json));
             try
             {

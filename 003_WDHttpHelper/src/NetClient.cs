@@ -140,14 +140,14 @@ namespace WDHttpHelper
         /// <param name="callback">A callback delegate for capturing the results of the request</param>
         public void BeginAsync(object userToken = null, CompletedCallback callback = null)
         {
+            if (_started)
+            {
+                throw new InvalidOperationException("Request already started");
+            }
+            _started = true;
+
             ThreadPool.QueueUserWorkItem(o =>
                 {
-                    if (_started)
-                    {
-                        throw new InvalidOperationException("Request already started");
-                    }
-                    _started = true;
-
                     _callback = callback;
 
                     // Initialize the WebClient
@@ -247,10 +247,14 @@ namespace WDHttpHelper
                         BaseRequestEventArgs.ResultType res = BaseRequestEventArgs.ResultType.NetworkError;
 
                         var status = ((WebException)e.Error).Status;
-                        var statusCode = ((HttpWebResponse)((WebException)e.Error).Response).StatusCode;
+                        var response = ((WebException)e.Error).Response as HttpWebResponse;
+                        var statusCode = response != null ? response.StatusCode : 0;
 
                         switch (status)
                         {
+                            case WebExceptionStatus.Timeout:
+                                res = BaseRequestEventArgs.ResultType.Timeout;
+                                break;
                             case WebExceptionStatus.ProtocolError:
                             case WebExceptionStatus.UnknownError:
                                 switch (statusCode)
@@ -281,9 +285,9 @@ namespace WDHttpHelper
                 if (_results != null)
                     _results.UserToken = e.UserState;
             }
-            catch
+            catch (Exception ex)
             {
-                _results = new T {Result = BaseRequestEventArgs.ResultType.NetworkError};
+                _results = new T {Result = BaseRequestEventArgs.ResultType.UnknownError, Ex = ex, UserToken = e.UserState};
             }
             _waitHandle.Set();
 

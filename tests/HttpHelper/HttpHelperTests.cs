@@ -96,7 +96,10 @@ namespace Tests.HttpHelper
             {
                 Assert.Equal("plain text", reader.ReadToEnd());
             }
-            Assert.Equal(10, _http.GetResponseMemoryStream(Request("text")).Length);
+            // More reads than the connection limit (10): each must give its connection back.
+            _http.WebRequestTimeout = 3000;
+            for (int i = 0; i < 11; i++)
+                Assert.Equal(10, _http.GetResponseMemoryStream(Request("text")).Length);
             Assert.Equal(HttpStatusCode.OK, _http.LastHttpStatusCode);
         }
 
@@ -149,25 +152,26 @@ namespace Tests.HttpHelper
         {
             var config = new KeyValueConfigurationCollection();
             config.Add("RetryCount", "3");
-            config.Add("SleepTime", "20000000");
+            config.Add("SleepTime", "2000");
             config.Add("UploadSleepTime", "soon");
             var http = new WebHelper(config);
             Assert.Equal(3UL, http.RetryCount);
             Assert.Equal(TimeSpan.FromSeconds(2), http.SleepTime);
             Assert.Equal(15UL, http.UploadRetryCount);
-            // Values are ticks, so the default 10000 is one millisecond.
-            Assert.Equal(TimeSpan.FromMilliseconds(1), http.UploadSleepTime);
+            // Values are milliseconds, so the default 10000 is ten seconds.
+            Assert.Equal(TimeSpan.FromSeconds(10), http.UploadSleepTime);
             Assert.Equal(15UL, _http.RetryCount);
-            Assert.Equal(TimeSpan.FromMilliseconds(1), _http.SleepTime);
+            Assert.Equal(TimeSpan.FromSeconds(10), _http.SleepTime);
         }
 
         [Fact]
-        public void JsonHelperRoundTripsAndAcceptsAOneElementArray()
+        public void JsonHelperRoundTripsAndAcceptsAOneElementArrayOrAList()
         {
             string json = JsonHelper.Serialize(new Item { Name = "disk", Size = 42 });
             Assert.Equal("{\"name\":\"disk\",\"size\":42}", json);
             Assert.Equal("disk", JsonHelper.Deserialize<Item>(json).Name);
             Assert.Equal(7, JsonHelper.Deserialize<Item>("[{\"name\":\"n\",\"size\":7}]").Size);
+            Assert.Equal(2, JsonHelper.Deserialize<List<Item>>("[{\"size\":1},{\"size\":2}]")[1].Size);
         }
     }
 }

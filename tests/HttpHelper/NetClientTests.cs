@@ -99,6 +99,7 @@ namespace Tests.HttpHelper
                 Assert.Equal("token", results.UserToken);
                 Assert.Same(results, fromCallback);
                 Assert.Same(results, fromEvent);
+                Assert.Throws<InvalidOperationException>(() => request.BeginAsync());
             }
         }
 
@@ -117,6 +118,7 @@ namespace Tests.HttpHelper
 
             ProbeArgs refused = new ProbeRequest("GET", "http://" + LocalServer.Address + ":1/").Begin(5000);
             Assert.Equal(BaseRequestEventArgs.ResultType.NetworkError, refused.Result);
+            Assert.IsType<WebException>(refused.Ex);
         }
 
         [Fact]
