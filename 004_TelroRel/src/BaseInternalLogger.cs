@@ -156,7 +156,7 @@ namespace TelroRel
             {
                 exceptionInfo += "\r\nMessage\r\n" + ex.Message.ToString() + "\r\n\r\n";
                 exceptionInfo += "Source\r\n" + ex.Source + "\r\n\r\n";
-                exceptionInfo += "Target site\r\n" + ex.TargetSite.ToString() + "\r\n\r\n";
+                exceptionInfo += "Target site\r\n" + ex.TargetSite + "\r\n\r\n";
                 exceptionInfo += "Stack trace\r\n" + ex.StackTrace + "\r\n\r\n";
                 ex = ex.InnerException;
             }
@@ -176,7 +176,7 @@ namespace TelroRel
                                     string.IsNullOrEmpty(location) ? string.Empty : location,
                                     message.Replace("\0", string.Empty));
 
-            msg = GetExceptionInfo(ex);
+            msg += GetExceptionInfo(ex);
 
             DoLogToOutputWindow(msg, null);
         }

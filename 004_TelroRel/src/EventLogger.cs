@@ -52,12 +52,12 @@ namespace TelroRel
 
         public override void LogWarning(string message, string location="", Exception exception = null)
         {
-            EntryLogWriteEntry(CompanyName, message, EventLogEntryType.Warning, 0);
+            EntryLogWriteEntry(CompanyName, FormatDetails(Severity.WARNING, location, message, exception), EventLogEntryType.Warning, 0);
         }
 
         public override void LogError(string message, string location="", Exception exception = null)
         {
-            EntryLogWriteEntry(CompanyName, message, EventLogEntryType.Error, 0);
+            EntryLogWriteEntry(CompanyName, FormatDetails(Severity.ERROR, location, message, exception), EventLogEntryType.Error, 0);
         }
 
         /// <summary>

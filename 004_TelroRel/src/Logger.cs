@@ -255,29 +255,33 @@ namespace TelroRel
                 // Event loggers are shared by source name, file loggers by full path.
                 string key = LogType == LogType.EVENT ? CompanyName + " - " + ProductName : LogFilePath;
 
-                if (_internalLoggers.Keys.Contains(key))
+                // Locked because Loggers on several threads may create the first one at once.
+                lock (_internalLoggers)
                 {
+                    if (_internalLoggers.Keys.Contains(key))
+                    {
+                        return _internalLoggers[key];
+                    }
+
+                    IInternalLogger logger = null;
+
+                    switch (LogType)
+                    {
+                        case LogType.EVENT:
+                            logger = new EventLogger(Settings);
+                            break;
+                        case LogType.TXT:
+                            logger = new TxtFileLogger(Settings);
+                            break;
+                        case LogType.XML:
+                            logger = new XmlFileLogger(Settings);
+                            break;
+                    }
+
+                    _internalLoggers.Add(key, logger);
+
                     return _internalLoggers[key];
                 }
-
-                IInternalLogger logger = null;
-
-                switch (LogType)
-                {
-                    case LogType.EVENT:
-                        logger = new EventLogger(Settings);
-                        break;
-                    case LogType.TXT:
-                        logger = new TxtFileLogger(Settings);
-                        break;
-                    case LogType.XML:
-                        logger = new XmlFileLogger(Settings);
-                        break;
-                }
-
-                _internalLoggers.Add(key, logger);
-
-                return _internalLoggers[key];
             }
         }
 

@@ -80,14 +80,16 @@ namespace TelroRel
                 {
                     try
                     {
-                        // Creates the directory, closes the previous writer, then opens the new
-                        // file in append mode. An exception leaves the earlier path and writer in
+                        // Creates the directory, opens the new file in append mode, then closes
+                        // the previous writer. An exception leaves the earlier path and writer in
                         // place.
                         FileInfo fi = new FileInfo(value);
                         if (!fi.Directory.Exists)
                         {
                             Directory.CreateDirectory(fi.Directory.FullName);
                         }
+
+                        StreamWriter logFile = new StreamWriter(value, true);
 
                         _logFilePath = value;
 
@@ -101,7 +103,7 @@ namespace TelroRel
                             catch { }
                         }
 
-                         _logFile = new StreamWriter(_logFilePath, true);
+                         _logFile = logFile;
                     }
                     catch{}
                 }
@@ -135,7 +137,7 @@ namespace TelroRel
 
                 lock (_syncRoot)
                 {
-                    // Opened lazily when the path setter could not open it.
+                    // Opened lazily when the path setter or a rollover could not open it.
                     if (_logFile == null)
                     {
                         _logFile = new StreamWriter(LogFilePath, true);
@@ -223,6 +225,7 @@ namespace TelroRel
                             try
                             {
                                 _logFile.Close();
+                                _logFile = null;
                                 string ext = Path.GetExtension(LogFilePath);
                                 string filename = Path.GetFileNameWithoutExtension(LogFilePath);
                                 string filepath = Path.GetDirectoryName(LogFilePath);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Security;
 
 namespace TelroRel
 {
@@ -42,10 +43,11 @@ namespace TelroRel
             string message = string.Format("<LogEntry Time=\"{0}\" Severity=\"{1}\" Location=\"{2}\" Message=\"{3}\"",
                                           DateTime.Now.ToString(),
                                           severity.ToString(),
-                                          string.IsNullOrEmpty(location) ? String.Empty : location,
-                                          string.IsNullOrEmpty(msg) ? string.Empty : msg.Replace("\0", string.Empty));
-            message = GetExceptionInfo(ex);
-            message = message + " />";
+                                          string.IsNullOrEmpty(location) ? String.Empty : SecurityElement.Escape(location),
+                                          string.IsNullOrEmpty(msg) ? string.Empty : SecurityElement.Escape(msg.Replace("\0", string.Empty)));
+            // The exception information, if any, becomes the element's text.
+            message = message + ">" + SecurityElement.Escape(GetExceptionInfo(ex));
+            message = message + "</LogEntry>";
 
             return message;
         }

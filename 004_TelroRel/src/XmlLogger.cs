@@ -116,11 +116,11 @@ namespace TelroRel
                     {
 
                         // Parsed in a separate document with XmlResolver null so no external
-                        // resources are fetched.
+                        // resources are fetched, then imported into the log document.
                         XmlDocument doc = new XmlDocument(); 
                         doc.XmlResolver = null;
                         doc.LoadXml(message);
-                        XmlElement element = doc.DocumentElement;
+                        XmlElement element = (XmlElement)_logFile.ImportNode(doc.DocumentElement, true);
                        
                         if (ex != null)
                         {

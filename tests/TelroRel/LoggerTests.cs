@@ -129,6 +129,54 @@ namespace Tests.TelroRel
         }
 
         [Fact]
+        public void TxtLoggerKeepsWritingWhenANewFileCannotBeOpenedOrRolledOver()
+        {
+            string path = Path.Combine(_dir, "a.txt");
+            var txt = new TxtLogger { LogFilePath = path };
+            txt.LogFilePath = _dir; // a folder, which cannot be opened as a file
+            txt.Log("still here", false);
+            Assert.Equal(path, txt.LogFilePath);
+            Assert.Contains("still here", WaitForText(path, t => t.Contains("still here")));
+
+            // The rolled name, with a GUID added, is too long for the file system, so the rename fails.
+            string name = new string('r', 230) + ".txt";
+            path = Path.Combine(_dir, name);
+            File.WriteAllText(path, new string('x', 2 * 1048576 + 10));
+            var logger = new Logger(LogType.TXT, "Co", "App", name, _dir, 1);
+            logger.Log("Loc", "first");
+            WaitForText(path, t => t.Contains("first"));
+            Thread.Sleep(1100);
+            logger.Log("Loc", "after the failed rollover");
+            Assert.Contains("after the failed rollover", WaitForText(path, t => t.Contains("after")));
+        }
+
+        /// <summary>Logs through the base class's path: FormatDetails, then DoLog.</summary>
+        class FormattingXmlFileLogger : XmlFileLogger
+        {
+            public FormattingXmlFileLogger(NameValueCollection settings) : base(settings) { }
+
+            public override void Log(string message, string location = "", Exception exception = null)
+            {
+                DoLog(FormatDetails(Severity.INFORMATION, location, message, exception));
+            }
+        }
+
+        [Fact]
+        public void XmlFileLoggerWritesTheEntriesItFormats()
+        {
+            string path = Path.Combine(_dir, "formatted.xml");
+            var logger = new FormattingXmlFileLogger(new NameValueCollection { { "LogFilePath", path } });
+            logger.Log("GET /api?a=1&b=\"2\"", "Loc", new InvalidOperationException("not thrown"));
+
+            var doc = new XmlDocument();
+            doc.LoadXml(WaitForText(path, t => t.Contains("LogEntry")));
+            var entry = (XmlElement)doc.DocumentElement.FirstChild;
+            Assert.Equal("Loc", entry.GetAttribute("Location"));
+            Assert.Equal("GET /api?a=1&b=\"2\"", entry.GetAttribute("Message"));
+            Assert.Contains("not thrown", entry.InnerText);
+        }
+
+        [Fact]
         public void DefaultPathAndSharedInternalLoggersFollowTheKey()
         {
             string company = "TelroRelTest" + Guid.NewGuid().ToString("N");
@@ -201,10 +249,13 @@ namespace Tests.TelroRel
 
                 logger.Log("Loc.Info", "info entry");
                 logger.LogError("Loc.Err", "error entry");
+                logger.LogWarning("Loc.Warn", "warning entry", new InvalidOperationException("not thrown"));
 
                 string[] files = Directory.GetFiles(Path.Combine(_dir, "EvApp"), "*.log");
                 string all = string.Join("\n", files.Select(File.ReadAllText));
-                Assert.Equal(2, files.Length);
+                Assert.Equal(3, files.Length);
+                Assert.Contains("Location=Loc.Err Message=error entry", all);
+                Assert.Contains("Location=Loc.Warn Message=warning entry\r\nMessage\r\nnot thrown", all);
                 Assert.Contains("Source: " + company, all);
                 Assert.Contains("Location=Loc.Info Message=info entry", all);
                 Assert.Contains("EntryType: 1\nSource: " + company, files.Select(File.ReadAllText).Single(t => t.Contains("error entry")));
