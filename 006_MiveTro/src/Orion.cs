@@ -817,7 +817,8 @@ namespace MiveTro
 
             try
             {
-                _httpHelper.GetResponseXmlDocument(request);
+                // logInfo is false so the helper leaves the error reply unread for the catch below.
+                _httpHelper.GetResponseXmlDocument(request, null, null, false);
             }
             catch (Exception ex)
             {
@@ -1228,7 +1229,7 @@ namespace MiveTro
             HttpWebRequest request = _httpHelper.GetRequest(URLToUse, param, "PUT");
 
             Dir dir = _httpHelper.GetResponseObject(request, typeof(Dir)) as Dir;
-            if (dir != null && RESULT_STATUS_SUCCESS != dir.Status)
+            if (dir == null || RESULT_STATUS_SUCCESS != dir.Status)
             {
                 throw new Exception("Failed");
             }
@@ -2348,7 +2349,7 @@ namespace MiveTro
                 // Lock so as to make thread safe
                 Monitor.Enter(memoryStream);
                 inStream.CopyTo(memoryStream);
-                string str = Encoding.UTF8.GetString(memoryStream.GetBuffer());
+                string str = Encoding.UTF8.GetString(memoryStream.ToArray());
                 LogString(str, location);
             }
             catch (Exception)

@@ -97,7 +97,8 @@ namespace MiveTro
         }
 
         /// <summary>
-        /// This method never throws. On any failure, status stays Unused and response stays empty.
+        /// This method never throws. On any failure, exception is set, status stays Unused and
+        /// response stays empty.
         /// </summary>
         void DoWebRequest(string url, out System.Net.HttpStatusCode status, out bool exception, out string response)
         {
@@ -126,6 +127,7 @@ namespace MiveTro
             }
             catch
             {
+                exception = true;
             }
             finally
             {

@@ -34,9 +34,12 @@ namespace MiveTro
         {
             HttpWebRequest request = GetRenameHostnameRequest(userName, password, newName, newDescription);
 
-            // The name and description are put into the body as they are, with no URL encoding, so
-            // an '&' or '=' in either value splits or alters the form fields.
-            string postData = string.Format("machine_name={0}&machine_desc={1}", newName, newDescription);
+            // The name and description are escaped as form values, so an '&', '=' or '%' stays in
+            // its field.
+            Dictionary<string, string> pairs = new Dictionary<string, string>();
+            pairs.Add("machine_name", newName);
+            pairs.Add("machine_desc", newDescription);
+            string postData = _httpHelper.GetParameters(pairs);
             AddRequestContent(request, postData);
 
             _httpHelper.GetResponseObject(request);

@@ -136,6 +136,19 @@ namespace Tests.MiveTro
                 // A device that is already registered answers with an error status and message.
                 stub.On("POST", "device_registration", 400, "<device_registration><error_message>Device already registered</error_message></device_registration>");
                 orion.RegisterDevice(registration);
+                // The same with Orion's logging on, as the program's settings have it.
+                global::TelroRel.Logger logger = Orion.Logger;
+                Orion.Logger = new global::TelroRel.Logger(global::TelroRel.LogType.TXT, "Co", "App", "orion.txt", System.IO.Path.GetTempPath());
+                Orion.IsLogging = true;
+                try
+                {
+                    orion.RegisterDevice(registration);
+                }
+                finally
+                {
+                    Orion.IsLogging = false;
+                    Orion.Logger = logger;
+                }
                 stub.On("POST", "device_registration", 400, "<device_registration><error_message>Bad email</error_message></device_registration>");
                 Assert.Throws<Exception>(() => orion.RegisterDevice(registration));
             }
@@ -217,6 +230,8 @@ namespace Tests.MiveTro
                 Assert.Contains("machine_name=nas2&machine_desc=Shelf", stub.Last("device_description").Query);
                 mbl.RenameHostname("admin", "admin", "nas3", "Shelf");
                 Assert.Equal("machine_name=nas3&machine_desc=Shelf", stub.Last("device_description").Body);
+                mbl.RenameHostname("admin", "admin", "R&D=1", "100%");
+                Assert.Equal("machine_name=R%26D%3D1&machine_desc=100%25", stub.Last("device_description").Body);
             }
         }
 
