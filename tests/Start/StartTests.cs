@@ -22,7 +22,6 @@ namespace Tests.Start
         {
             _device = new StandInDevice("127.0.0.1", 1900, "/tmp/wdnas-tests/shares", "data", "WDMyCloud", "StartNas");
             _device.Start();
-            Directory.CreateDirectory(_folder);
         }
 
         public void Dispose()
@@ -57,14 +56,21 @@ namespace Tests.Start
             Assert.True(summary.FileCopy.ToDetails.Compared);
             Assert.Single(Directory.GetFiles(logFolder, "Tests_*.xml"));
         }
+    }
 
+    /// <summary>
+    /// Steps of the start that read or compute without a device: the scan file and the ping results.
+    /// </summary>
+    public class StartResultsTests
+    {
         [Fact]
         public void ScanFileWithAnEmptyOrUnregisteredDeviceTypeReadsItAsUnknown()
         {
-            string scanFile = Path.Combine(_folder, "Scan_1.xml");
+            string scanFile = Path.GetTempFileName();
             File.WriteAllText(scanFile, "<WdNetScanResults><Device><DeviceType>network drive</DeviceType></Device><Device><DeviceType /></Device></WdNetScanResults>");
 
             var devices = WDNetAnalyzer.Scan.Results.FromXmlFile(scanFile).Devices;
+            File.Delete(scanFile);
 
             Assert.Equal(new[] { "Unknown", "Unknown" }, devices.Select(d => (string)d.DeviceType));
         }
